@@ -423,6 +423,19 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 
             return a_val;
         }
+
+        // Gives the parameter a format of its own (user parameters share format "0")
+        private domFormat CreateFormat( domParameterBase a_parameter )
+        {
+            a_parameter.Format = a_parameter.Format.Clone( a_parameter.Name );
+            return a_parameter.Format;
+        }
+
+        // A number, with optional sign and one decimal point
+        private bool IsNumeric( string a_value )
+        {
+            return System.Text.RegularExpressions.Regex.IsMatch( a_value, @"^[+-]?(\d+\.?\d*|\.\d+)$" );
+        }
         #endregion
 
         #region Interface IDPOptfileVisitor

@@ -350,5 +350,25 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       }
       return (domAxisRotary) null;
     }
+
+    // a DuctPost axis key that has a word makes the machine rotate about that axis
+    private void InitialiseKinematics()
+    {
+      domKey azimuth = this.m_ductPostOptFile.Keys["azimuth axis"];
+      domKey elevation = this.m_ductPostOptFile.Keys["elevation axis"];
+      this.m_azimuthAxisParameter = azimuth.IsAssigned ? azimuth.Parameter : (domParameterBase) null;
+      this.m_elevationAxisParameter = elevation.IsAssigned ? elevation.Parameter : (domParameterBase) null;
+      this.m_optFile.Kinematics = this.CreateKinematics(this.m_azimuthAxisParameter == null, this.m_elevationAxisParameter == null);
+      IEnumerator<IAxis> axes = (IEnumerator<IAxis>) this.m_optFile.Kinematics.Axes.GetEnumerator();
+      if (this.m_azimuthAxisParameter != null)
+        this.m_azimuthAxis = this.FindNextRotaryAxis(axes);
+      if (this.m_elevationAxisParameter != null)
+        this.m_elevationAxis = this.FindNextRotaryAxis(axes);
+    }
+
+    private void InitialiseInfo()
+    {
+      this.m_optFile.Info.Description = "Imported from the DuctPost option file " + System.IO.Path.GetFileName(this.m_ductPostOptFile.FileName);
+    }
   }
 }

@@ -376,7 +376,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       AddPredefinedExpressionToParam("specialrecordstring[40]", "Toolpath Cutting Strategy");
       m_mapExpressionToScript.Add("specialrecordstring[47]", GetExpressionHandlerFunctional(eValueType.Distance, "GetToolpathType"));
       AddPredefinedExpressionToParam("specialrecordstring[60]", "Project Name");
-      m_mapExpressionToScript.Add("toolpathfromtool[toolnum]", GetExpressionHandlerFunctional(eValueType.Distance, "GetFirstToolpathIndexForCurrentTool"));
+      m_mapExpressionToScript.Add("toolpathfromtool[toolnum]", GetExpressionHandlerFunctional(eValueType.Distance, "GetFirstToolPathIndexFromCurrentTool"));
       m_mapExpressionToScript.Add("toolpathfromtool[toolnumber]", m_mapExpressionToScript["toolpathfromtool[toolnum]"]);
       AddPredefinedExpressionToParam("toolradius * 2", "Tool Diameter");
       AddPredefinedExpressionToParam("toolradius[toolnum] * 2", m_predefinedExpression["toolradius * 2"]);

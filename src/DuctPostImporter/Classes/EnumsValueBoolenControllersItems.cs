@@ -23,5 +23,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 		Code,
 		/// <summary></summary>
 		Key,
+		/// <summary></summary>
+		Comment,
 	}
 }

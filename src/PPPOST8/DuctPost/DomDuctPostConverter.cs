@@ -130,6 +130,21 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       a_cmd.Blocks.Add(block);
     } // AuxExtraAddCoolantOff
 
+    // the word twin of the M1 code items: a coolant/spindle value of word M1 goes through the M1 resolver
+    protected void AuxFixCoolantSpindleValueForBlockItemWord(domDuctPostBlockItemWord a_item, domBlockItemParameter a_param)
+    {
+      if (a_item.WordName != "M1" || !m_bUseSpecialM1Resolver || !IsCoolantCorrectionRequired() ||
+          a_param.ValueHolder.Type != eParameterValueHolderType.CONSTANT)
+        return;
+
+      string sValue = a_param.ValueHolder.Value.ToString();
+      domCode code = a_item.Word.Codes.Find(c => c.CodeGroup != null && c.Value != null && c.Value.ToString() == sValue &&
+        (c.CodeGroup.Name == "Coolant Mode" || c.CodeGroup.Name == "Spindle Mode"));
+      a_param.ValueHolder = domFactory<domBlockListFactory>.Instance.CreateParameterValueHolder(eParameterValueHolderType.Logic, code != null ?
+        string.Format("  OnM1CodeOutputted(\"{0}\",\"{1}\",\"{2}\")", code.CodeGroup.Parameter.Name, code.State, sValue) :
+        string.Format("  SetM1Value(\"{0}\",{1})", sValue, "M1_UNDEF_MODE"));
+    } // AuxFixCoolantSpindleValueForBlockItemWord
+
     private struct FunctionData
     {
       public string Name;

@@ -827,5 +827,52 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       newLine.Dependency = eDependency.Static;
       ( (domBlock)workPlaneEnd.Blocks.Last ).Add( newLine );
     }
+
+    // Sets the initial value of a parameter, whether it is output then, and when; the script initialises a read-only one
+    private void InitialiseParam( domParameterBase a_param, object a_value, bool a_bFirstOutput,
+                                  eInitialisationType a_type = eInitialisationType.Initialise )
+    {
+      if ( a_param.IsReadOnly )
+      {
+        m_paramFixInitInScript.Add( a_param, a_value, a_bFirstOutput );
+        return;
+      }
+
+      a_param.ParameterValue.InitialValue = a_value;
+      a_param.ParameterValue.FirstOutput = a_bFirstOutput;
+      a_param.ParameterValue.InitialisationType = a_type;
+    }
+
+    private void FixNotInitialisableParams()
+    {
+      m_paramFixInitInScript.WriteToScript();
+    }
+
+    private void SetUpdatedProperty( StringBuilder a_sb, domWord a_word, string a_value, bool a_bNested )
+    {
+      a_sb.AppendLine( string.Format( "{0}SetUpdatedProperty(\"%p({1})%\", {2});", a_bNested ? "    " : "  ", a_word.Parameter.Name, a_value ) );
+    }
+
+    private void SetUpdatedProperty( StringBuilder a_sb, string a_keyName, string a_value, bool a_bNested )
+    {
+      a_sb.AppendLine( string.Format( "{0}SetUpdatedProperty(\"%p({1})%\", {2});", a_bNested ? "    " : "  ",
+                                      m_ductPostOptFile.Keys[ a_keyName ].CorrespondingParameter.Name, a_value ) );
+    }
+
+    // SwitchOnSpindle(), called first by the move responses: after a spindle off, the next move lets the spindle words out again
+    private string CreateSpindleOnFunction( StringBuilder a_force )
+    {
+      StringBuilder function = new StringBuilder();
+      function.AppendLine( "function SwitchOnSpindle()" );
+      function.AppendLine( "{" );
+      function.AppendLine( "  if(!m_spindleStopped) {" );
+      function.AppendLine( "    return;" );
+      function.AppendLine( "  }" );
+      function.AppendLine( "  m_spindleStopped = false;" );
+      function.AppendLine( "  SetUpdatedProperty(\"%p(Spindle Mode)%\", false);" );
+      function.Append( a_force );
+      function.AppendLine( "}" );
+      return function.ToString();
+    }
   }
 }

@@ -11,6 +11,8 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 		Repeat,
 		/// <summary>Line prototype</summary>
 		Line,
+		/// <summary>Comment prototype</summary>
+		Comment,
 	}
 
 	/// <summary>Represents block element interface which is any element contained by block like If,Repeat and Line</summary>

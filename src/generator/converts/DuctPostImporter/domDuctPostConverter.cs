@@ -271,7 +271,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 
 		private eValueType GetExpressionValueType(IExpression a_expr)
 		{
-			if (a_expr.Type == eExpressionType.Operator)
+			if (a_expr.Type == eExpressionType.Binary)
 			{
 				return GetExpressionValueType((a_expr as domExpressionBinary).First);
 			}

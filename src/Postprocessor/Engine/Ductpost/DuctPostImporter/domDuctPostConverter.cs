@@ -513,12 +513,6 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       return m_optFile.Commands.Add(cmd);
     }
 
-    public class BranchExpressionData
-    {
-      public string Value { get; set; }
-      public IExpression Additional { get; set; }
-    }
-
     public List<BranchExpressionData> ReadBranchExpression(string a_variable, IExpression a_expr)
     {
       List<BranchExpressionData> values = new List<BranchExpressionData>();

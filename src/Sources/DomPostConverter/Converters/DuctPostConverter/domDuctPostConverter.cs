@@ -5,7 +5,7 @@ using Optfile = Veltelio.Postprocessor.Dom.Optfile;
 
 namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 {
-    public partial class domDuctPostConverter : Optfile.IDPOptfileVisitor, Optfile.IExpressionVisitor
+    public partial class domDuctPostConverter : IDPOptfileVisitor, IExpressionVisitor
     {
         #region "Общее"
 
@@ -21,7 +21,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
                
                 StringBuilder funcBody = new StringBuilder("function ClearModalWords()");
                 funcBody.AppendLine("{");
-                foreach(Optfile.domWord word in m_ductPostOptFile.Words.Values){
+                foreach(domWord word in m_ductPostOptFile.Words.Values){
                     if (word.IsSystem){
                         bool modal = GetFormatPropertyValue<bool>(word.MetricFormat.GetModal(word, m_blockOrder),
                             word.ImperialFormat.GetModal(word, m_blockOrder), word.Name, "modal");
