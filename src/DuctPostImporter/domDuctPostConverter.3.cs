@@ -420,7 +420,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
                 a_item.Name.Equals("move circle") || a_item.Name.Equals("go home xy move") || a_item.Name.Equals("go home z move"))
                 return;
 
-             foreach (string word in m_ductPostOptFile.WordOrder)
+             foreach (string word in m_ductPostOptFile.WordOrder.Where(m_ductPostOptFile.Words.ContainsKey))
              {
                  domWord word1 = m_ductPostOptFile.Words[word];
                  if (word1.Name != "G6" && word1.Name != "H" && (word1.Parameter != null))

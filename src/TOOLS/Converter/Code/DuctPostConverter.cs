@@ -838,6 +838,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         return;
       }
 
+      m_paramFixInitInScript.Strings.Remove( a_param.Id );
       a_param.ParameterValue.InitialValue = a_value;
       a_param.ParameterValue.FirstOutput = a_bFirstOutput;
       a_param.ParameterValue.InitialisationType = a_type;
