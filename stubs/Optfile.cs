@@ -20,6 +20,7 @@ namespace Veltelio.Postprocessor.Dom.Optfile
             "SA", "SC", "SD", "SF", "SG", "SH", "SI", "SJ", "SK", "SL", "UCC", "UCW", "DCC" };
 
         private domBlockList m_blocks;
+        private eCommandState m_state;
 
         public domCommandBase(string a_id, string a_name, eCommandCategory a_category) : base(a_id, a_name)
         {
@@ -34,7 +35,13 @@ namespace Veltelio.Postprocessor.Dom.Optfile
         public string Advanced { get; set; }
         public eCommandCategory Category { get; private set; }
         public string DisallowedMessage { get; set; }
-        public eCommandState State { get; set; }
+
+        /// <summary>A command that the machine does not support stays so.</summary>
+        public eCommandState State
+        {
+            get { return m_state; }
+            set { if (m_state != eCommandState.Unsupported) m_state = value; }
+        }
 
         public domBlockList Blocks
         {

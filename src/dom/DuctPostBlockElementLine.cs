@@ -72,7 +72,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
                 {
                     this[i].OutputToTape = eOutputToTape.No;
                 }
-                if (i < this.Count - 1 && this[i].WordName == this[i + 1].WordName)
+                if (i < this.Count - 1 && this[i].WordName != string.Empty && this[i].WordName == this[i + 1].WordName)
                 {
                     if (MergeDublicatedWords(this[i], this[i + 1]))
                     {
