@@ -96,6 +96,12 @@ class Program
         }
         Console.WriteLine();
         Console.WriteLine(optfile.Script.Text);
+
+        var assessor = new domOptfileComplexityAssessor();
+        optfile.Accept(assessor);
+        foreach (domOptfileComplexityCriterion criterion in assessor.Criterions.Values)
+            Console.WriteLine("{0}: {1} (limit {2}{3})", criterion.Id, criterion.Quality, criterion.Limit, criterion.LimitExceeded ? ", exceeded" : "");
+        Console.WriteLine("weight {0}, limits exceeded {1}, critical limit exceeded {2}", assessor.OptfileWeight, assessor.NumberOfExceededLimits, assessor.CriticalLimitExceeded);
     }
 
     static string Describe(domBlock a_block)

@@ -94,7 +94,7 @@ namespace Veltelio.Postprocessor.Dom.Optfile
     }
 
     /// <summary>One output line: its items in order.</summary>
-    public class domBlock : Collection<IBlockItem>
+    public class domBlock : Collection<IBlockItem>, IBlockRO
     {
         public bool Disabled { get; set; }
         public virtual bool IsConditionMarker { get { return false; } }
@@ -136,7 +136,7 @@ namespace Veltelio.Postprocessor.Dom.Optfile
         protected override domBlock CreateEmpty() { return new domBlockConditionMarkerElseIf(m_parameters, Expression); }
     }
 
-    public class domBlockConditionMarkerIf : domBlockConditionMarkerElseIf
+    public class domBlockConditionMarkerIf : domBlockConditionMarkerElseIf, IBlockConditionMarkerIfRO
     {
         public domBlockConditionMarkerIf(domParameterList a_parameters, string a_expression) : base(a_parameters, a_expression) { }
 
@@ -168,7 +168,7 @@ namespace Veltelio.Postprocessor.Dom.Optfile
         protected override domBlock CreateEmpty() { return new domBlockNestedCommand(Command) { AdvancedMode = AdvancedMode }; }
     }
 
-    public class domBlockList : List<domBlock>
+    public class domBlockList : List<domBlock>, IOptfileElementArrayListRO
     {
         /// <summary>The command that owns the list.</summary>
         public object Parent { get; set; }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Veltelio.Postprocessor.Dom.Fundamental;
@@ -9,11 +10,11 @@ using Veltelio.Postprocessor.Dom.Kinematics;
 
 namespace Veltelio.Postprocessor.Dom.Optfile
 {
-    public class domParameterList : domMapListOfNamed<domParameterBase> { }
+    public class domParameterList : domMapListOfNamed<domParameterBase>, IParameterListRO { }
 
-    public class domCommandList : domMapListOfNamed<domCommandBase> { }
+    public class domCommandList : domMapListOfNamed<domCommandBase>, IOptfileElementMapListRO { }
 
-    public class domCommandBase : domIdentified<IChild>
+    public class domCommandBase : domIdentified<IChild>, ICommandGenericRO
     {
         private static readonly HashSet<string> s_cycleSetups = new HashSet<string> {
             "CS", "CD", "CE", "CB", "CT", "CA", "CTL", "CAL", "CH", "CG", "BA", "BB", "BC", "BD", "BE",
@@ -54,7 +55,7 @@ namespace Veltelio.Postprocessor.Dom.Optfile
         }
     }
 
-    public class domCommandUser : domCommandBase
+    public class domCommandUser : domCommandBase, ICommandUserRO
     {
         public domCommandUser(string a_id, string a_name) : base(a_id, a_name, 0) { }
     }
@@ -64,7 +65,7 @@ namespace Veltelio.Postprocessor.Dom.Optfile
         public domCommandUser CreateCommandUser(domGuid a_guid, string a_name) { return new domCommandUser(a_guid.ToString(), a_name); }
     }
 
-    public class domScript
+    public class domScript : IScriptRO
     {
         private readonly StringBuilder m_text = new StringBuilder();
 
@@ -211,7 +212,7 @@ namespace Veltelio.Postprocessor.Dom.Optfile
         public string Description { get; set; }
     }
 
-    public class domOptfile
+    public class domOptfile : IOptfileRO
     {
         public domAcc ACC { get; } = new domAcc();
         public domArcsSplines ArcsSplines { get; } = new domArcsSplines();
@@ -227,5 +228,33 @@ namespace Veltelio.Postprocessor.Dom.Optfile
         public domRetractReconfigure RetractReconfigure { get; } = new domRetractReconfigure();
         public IDictionary<string, domRunTimeEvent> RunTimeEvents { get; } = new Dictionary<string, domRunTimeEvent> { { "0831", new domRunTimeEvent() } };
         public domScript Script { get; } = new domScript();
+
+        /// <summary>Walks the script, the user parameters, and each command with its blocks.</summary>
+        public void Accept(domOptfileVisitor a_visitor)
+        {
+            if (!a_visitor.VisitOptfileStart(this))
+                return;
+            a_visitor.VisitScriptStart(Script);
+            if (a_visitor.VisitParameterListStart(Parameters))
+            {
+                foreach (domParameterUser parameter in Parameters.Values.OfType<domParameterUser>())
+                    a_visitor.VisitParameterUserStart(parameter);
+            }
+            if (a_visitor.VisitCommandListStart(Commands))
+            {
+                foreach (domCommandBase command in Commands.Values)
+                {
+                    if (!(command is domCommandUser user ? a_visitor.VisitCommandUserStart(user) : a_visitor.VisitCommandGenericStart(command))
+                        || !a_visitor.VisitBlockListStart(command.Blocks))
+                        continue;
+                    foreach (domBlock block in command.Blocks)
+                    {
+                        if (a_visitor.VisitBlockStart(block) && block is domBlockConditionMarkerIf marker)
+                            a_visitor.VisitBlockConditionMarkerIf(marker);
+                    }
+                }
+            }
+            a_visitor.VisitOptfileEnd(this);
+        }
     }
 }

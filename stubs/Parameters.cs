@@ -33,7 +33,7 @@ namespace Veltelio.Postprocessor.Dom.Optfile
         }
     }
 
-    public class domParameterUser : domParameterBase
+    public class domParameterUser : domParameterBase, IParameterUserRO
     {
         public domParameterUser(string a_id, string a_name, domParameterValueBase a_value, domFormat a_format) : base(a_id, a_name, a_value, a_format) { }
     }
