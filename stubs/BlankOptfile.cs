@@ -90,7 +90,7 @@ namespace Veltelio.Postprocessor.Dom.Optfile
                 AddCommand(optfile, command, eCommandCategory.DP_COMMANDCATEGORY_DRILLING);
             foreach (string command in s_commands)
                 AddCommand(optfile, command, 0);
-            optfile.Commands["PE"].Blocks.Add(new domBlock());
+            optfile.Commands["PE"].Blocks.Add(new domBlock()); // the program end's line, which the importer ends with a new line
             return optfile;
         }
 

@@ -18,13 +18,8 @@ namespace Veltelio.Postprocessor.Dom.Optfile
 
     public class domLink
     {
-        public domLink(bool a_bTarget, domParameterBase a_parameter)
-        {
-            IsTarget = a_bTarget;
-            Parameter = a_parameter;
-        }
+        public domLink(domParameterBase a_parameter) { Parameter = a_parameter; }
 
-        public bool IsTarget { get; private set; }
         public domParameterBase Parameter { get; private set; }
     }
 
@@ -219,7 +214,7 @@ namespace Veltelio.Postprocessor.Dom.Optfile
         public domBlockConditionMarkerElseIf CreateConditionMarkerElseIf(domParameterList a_parameters, domCommandList a_commands, string a_expression) { return new domBlockConditionMarkerElseIf(a_parameters, a_expression); }
         public domBlock CreateConditionMarkerElse() { return new domBlockConditionMarkerElse(); }
         public domBlock CreateConditionMarkerEndIf() { return new domBlockConditionMarkerEndIf(); }
-        public domLink CreateLink(bool a_bTarget, domParameterBase a_parameter) { return new domLink(a_bTarget, a_parameter); }
+        public domLink CreateLink(bool a_bTarget, domParameterBase a_parameter) { return new domLink(a_parameter); }
         public domLinkList CreateLinkList() { return new domLinkList(); }
     }
 

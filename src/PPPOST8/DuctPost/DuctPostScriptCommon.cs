@@ -48,6 +48,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 
     public void Add(domParameterBase a_param, object a_value, bool a_bFirstOutput)
     {
+      // SetUpdatedProperty false: not yet output, so output at first use
       string value = a_value is string ? "\"" + a_value + "\"" : Convert.ToString(a_value, CultureInfo.InvariantCulture);
       m_strings[a_param.Id] = new Item
       {

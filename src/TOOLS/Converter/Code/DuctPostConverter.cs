@@ -860,7 +860,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
                                       m_ductPostOptFile.Keys[ a_keyName ].CorrespondingParameter.Name, a_value ) );
     }
 
-    // SwitchOnSpindle(), called first by the move responses: after a spindle off, the next move lets the spindle words out again
+    // SwitchOnSpindle(), called first by the move responses: a move after a spindle off lets the next spindle off out again
     private string CreateSpindleOnFunction( StringBuilder a_force )
     {
       StringBuilder function = new StringBuilder();
@@ -870,7 +870,6 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       function.AppendLine( "    return;" );
       function.AppendLine( "  }" );
       function.AppendLine( "  m_spindleStopped = false;" );
-      function.AppendLine( "  SetUpdatedProperty(\"%p(Spindle Mode)%\", false);" );
       function.Append( a_force );
       function.AppendLine( "}" );
       return function.ToString();
