@@ -64,7 +64,8 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
                     if (!IsWordValid(withWord.Word))
                     {
                         this.RemoveAt(i);
-                        i = Math.Max(0, i - 1);
+                        i--;
+                        continue;
                     }
                 }
 

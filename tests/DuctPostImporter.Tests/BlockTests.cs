@@ -156,6 +156,10 @@ namespace DuctPostImporter.Tests
             });
 
             Assert.Equal("'A' rna=1 Block Number= X1=5 Y=", Items(optfile.Commands["LM"]));
+
+            // a line whose only item has no word: the item goes, and the line with it
+            domOptfile noWord = ConversionTests.Converted(d => Line(d.Blocks["move rapid"].Elements, new domDuctPostBlockItemKey(d.Keys["azimuth axis"])));
+            Assert.Empty(noWord.Commands["RM"].Blocks);
         }
     }
 }
