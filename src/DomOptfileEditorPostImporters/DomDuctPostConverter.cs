@@ -403,7 +403,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
             int nLength = a_param.Format.Width;
 
             if ( IsNumeric( a_val ) )
-                a_val = a_val.PadLeft( nLength, '0' );
+                a_val = a_val.StartsWith( "-" ) ? "-" + a_val.Substring( 1 ).PadLeft( nLength - 1, '0' ) : a_val.PadLeft( nLength, '0' );
 
             return a_val;
         }

@@ -145,7 +145,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         }
         else
           str = this.GetZeroString(a_parameter.Format);
-        if (a_parameter.Format.SignOutput == eSignOutput.DP_SIGNOUTPUT_ON)
+        if (a_parameter.Format.SignOutput == eSignOutput.DP_SIGNOUTPUT_ON && num >= 0)
         {
           if (a_parameter.Format.LeadingZeros && (int) str[0] == 48 && num != 0)
             str = str.Remove(0, 1);

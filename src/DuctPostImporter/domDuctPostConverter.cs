@@ -223,7 +223,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       AddPredefinedExpressionToParam("toolpathminy", "Toolpath Y Min");
       AddPredefinedExpressionToParam("toolpathminz", "Toolpath Z Min");
       AddPredefinedExpressionToParam("toolpathname", "Toolpath Name");
-      AddPredefinedExpressionToParam("toolpathtime", "Toolpath Length");
+      AddPredefinedExpressionToParam("toolpathtime", "Toolpath Cutting Duration");
       AddPredefinedExpressionToParam("toolpathworkplanea", "Workplane Euler A");
       AddPredefinedExpressionToParam("toolpathworkplaneb", "Workplane Euler B");
       AddPredefinedExpressionToParam("toolpathworkplanec", "Workplane Euler C");

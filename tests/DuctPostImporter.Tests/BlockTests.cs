@@ -66,7 +66,7 @@ namespace DuctPostImporter.Tests
             });
 
             Assert.Equal("'%' | G5=90", Items(optfile.Commands["PS"]));
-            Assert.Equal("Spindle Speed= T= M1=  OnM1CodeOutputted(\"Spindle Mode\",\"3\",\"3\")", Items(optfile.Commands["LF"].Blocks[0]));
+            Assert.Equal("Spindle Speed= T= M1=  OnM1CodeOutputted(\"Spindle Mode\",\"CW\",\"3\")", Items(optfile.Commands["LF"].Blocks[0]));
             Assert.Equal("pecking", ((domBlockNestedCommand)optfile.Commands["LF"].Blocks[1]).Command.Name);
             Assert.Equal("rna=2.5 swa=ON counter=m_counterValue = -1", Items(optfile.Commands.ByName["pecking"]));
             Assert.Equal("Motion Mode=LIN X= F=", Items(optfile.Commands["LM"]));
@@ -129,6 +129,10 @@ namespace DuctPostImporter.Tests
             Assert.Equal("((GetParam(\"%pr(TN)%\")>1)||GetParam(\"%pr(" + swc + ")%\") == \"ON\")&&(GetToolpath(2).Tool.Name==0)&&(m_loopCounter==2)",
                 ((domBlockConditionMarkerIf)optfile.Commands["PE"].Blocks[1]).Expression);
             Assert.Equal(new[] { "OFF", "ON" }, ((domParameterValueGroup)optfile.Parameters.ByName["swc"].ParameterValue).States.Keys);
+
+            domOptfile time = ConversionTests.Converted(d => If(d.Blocks["tape end"].Elements, Var("toolpathtime"), new domDuctPostBlockItemText("M01")));
+            Assert.Equal("GetParam(\"%pr(" + time.Parameters.ByName["Toolpath Cutting Duration"].Id + ")%\")",
+                ((domBlockConditionMarkerIf)time.Commands["PE"].Blocks[1]).Expression);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Veltelio.Postprocessor.Dom.DuctPostImporter;
 using Veltelio.Postprocessor.Dom.Kinematics;
 using Veltelio.Postprocessor.Dom.Optfile;
@@ -123,6 +124,12 @@ namespace DuctPostImporter.Tests
                 d.Flags["zero"] = "0.";
                 d.Words["G1"].AddKeyValue("leading zeros", "true");
                 d.Words["G1"].AddKeyValue("field width", "2");
+                d.Words["G2"].AddKeyValue("leading zeros", "true");
+                d.Words["G2"].AddKeyValue("field width", "3");
+                d.Words["G2"].AddKeyValue("sign", "always");
+                d.Codes["compensation on left"].Value = -1;
+                d.Codes["feedrate per minute"].Word = d.Words["G6"];
+                d.Codes["feedrate per minute"].Value = 94;
             });
 
             Assert.Equal("0000", optfile.Parameters["X"].Format.Metric.ZeroString);
@@ -132,6 +139,24 @@ namespace DuctPostImporter.Tests
             Assert.Equal("00", motion.States["RAP"].Value);
             Assert.Equal("01", motion.States["LIN"].Value);
             Assert.Equal("03", motion.States["CCW"].Value);
+            Assert.Equal("-01", ((domParameterValueGroup)optfile.Parameters.ByName["Cutter Compensation Mode"].ParameterValue).States["LEFT"].Value);
+            Assert.Equal("94", ((domParameterValueGroup)optfile.Parameters.ByName["Feed Mode"].ParameterValue).States["PER_MINUTE"].Value);
+        }
+
+        [Fact]
+        public void CodeSolversAndTheM1ResolverNameTheStates()
+        {
+            domOptfile optfile = Converted(d =>
+            {
+                d.Codes["bore 1"].Word = d.Words["G6"];
+                d.Flags["spindle output"] = new double[] { 1, 1, 1, 1 };
+            });
+
+            Assert.Contains("case \"REAM\": return false; break;", optfile.Script.Text);
+            Assert.DoesNotContain("case \"{0}\"", optfile.Script.Text);
+            Assert.Contains("m_arr_m1_last_value[M1_COOLANT_MODE] != m_arr_m1_defaults[M1_COOLANT_MODE]", optfile.Script.Text);
+            var coolantOff = (domBlockItemParameter)optfile.Commands["CR"].Blocks[0].Last();
+            Assert.Equal("OnM1CodeOutputted(\"Coolant Mode\",\"OFF\",\"9\")", coolantOff.ValueHolder.Value);
         }
     }
 }

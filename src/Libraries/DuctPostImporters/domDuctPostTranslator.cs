@@ -547,7 +547,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
                             eParameterValueHolderType.Logic, 
                             String.Format("  OnM1CodeOutputted(\"{0}\",\"{1}\",\"{2}\")",
                                 a_item.Code.CodeGroup.Parameter.Name,
-                                pItem.ValueHolder.Value.ToString(),
+                                a_item.Code.State,
                                 a_item.Code.Value.ToString()));
                     }
                     else

@@ -111,7 +111,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         coolant.ValueHolder =
           domFactory<domBlockListFactory>.Instance.CreateParameterValueHolder(eParameterValueHolderType.RawString,
             string.Format("OnM1CodeOutputted(\"{0}\",\"{1}\",\"{2}\")", "Coolant Mode",
-            m_ductPostOptFile.Codes["coolant off"].Value.ToString(), m_ductPostOptFile.Codes["coolant off"].Value.ToString()));
+            m_ductPostOptFile.Codes["coolant off"].State, m_ductPostOptFile.Codes["coolant off"].Value.ToString()));
       }
       else if (m_ductPostOptFile.Codes["coolant off"].Word.Parameter.Id != "CO")
       {

@@ -100,7 +100,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       domCodeAssociationData a_association, params string[] a_activatingBlocks)
     {
       domCode code = new domCode(a_name) { Number = a_number, CodeGroup = a_group, Value = a_value, State = a_state, Association = a_association };
-      if (a_wordName != null && m_words.ContainsKey(a_wordName)) code.Word = m_words[a_wordName];
+      if (a_wordName != null) code.Word = m_words[a_wordName];
       code.ActivatingBlocks.AddRange(a_activatingBlocks);
       m_codes.Add(a_name, code);
     }

@@ -88,8 +88,8 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
             m_ductPostOptFile.AddCode ("end of drill", 1030, m_ductPostOptFile.CodeGroups ["Drilling Cycle Type"], "G5", 80, "NONE", new domCodeAssociationData {Commands = new[] {"EY"}, ConflictSolver = ResolveCodeConflictForParamValue}, "cycle end");
             m_ductPostOptFile.AddCode ("end of prog", 1057, null, "M1", 30, null, new domCodeAssociationData {Commands = new[] {"PE"}, ConflictSolver = ResolveCodeConflictForParamValue}, "tape end");
             m_ductPostOptFile.AddCode ("end of tape", 1056, null, "M1", 2, null, new domCodeAssociationData {Commands = new[] {"PE"}, ConflictSolver = ResolveCodeConflictForParamValue}, "tape end");
-            m_ductPostOptFile.AddCode ("feedrate per minute", 1017, m_ductPostOptFile.CodeGroups ["Feed Mode"], "PER_MINUTE", null, null, null);
-            m_ductPostOptFile.AddCode ("feedrate per revolution", 1018, m_ductPostOptFile.CodeGroups ["Feed Mode"], "PER_ROTATION", null, null, null);
+            m_ductPostOptFile.AddCode ("feedrate per minute", 1017, m_ductPostOptFile.CodeGroups ["Feed Mode"], null, null, "PER_MINUTE", null);
+            m_ductPostOptFile.AddCode ("feedrate per revolution", 1018, m_ductPostOptFile.CodeGroups ["Feed Mode"], null, null, "PER_ROTATION", null);
             m_ductPostOptFile.AddCode ("from", 1016, null, "G4", 92, null, null);
             m_ductPostOptFile.AddCode ("gear range 1", 1058, null, null, null, null, null);
             m_ductPostOptFile.AddCode ("gear range 2", 1059, null, null, null, null, null);

@@ -620,7 +620,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         m_optFile.Script.AppendUiText(
           "      m_arr_m1_defaults[a_mode] == a_value &&" );
         m_optFile.Script.AppendUiText(
-          "      m_arr_m1_last_value[M1_COOLANT_MODE] != m_arr_m1_last_value[M1_COOLANT_MODE]){" );
+          "      m_arr_m1_last_value[M1_COOLANT_MODE] != m_arr_m1_defaults[M1_COOLANT_MODE]){" );
         m_optFile.Script.AppendUiText(
           "      return false;" + Environment.NewLine + "    }" + Environment.NewLine + "  }" );
         m_optFile.Script.AppendUiText( "  return true;" + Environment.NewLine + "}" );

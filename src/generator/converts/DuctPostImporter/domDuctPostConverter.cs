@@ -588,7 +588,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 					}
 					else
 					{
-						a_sb.Append("    case \"{0}\": return false; break;" + System.Environment.NewLine);
+						a_sb.AppendFormat("    case \"{0}\": return false; break;" + System.Environment.NewLine, variable.State);
 					}
 				}
 			}
