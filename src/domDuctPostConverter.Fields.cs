@@ -8,22 +8,22 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 {
     public partial class domDuctPostConverter : IDPOptfileVisitor, IExpressionVisitor
     {
-        private domNotificationManager m_notificationManager = (domNotificationManager)null;
-        private domOptfile m_optFile = (domOptfile)null;
-        private domDuctPostOptFile m_ductPostOptFile = (domDuctPostOptFile)null;
-        private domParamFixInitInScript m_paramFixInitInScript = (domParamFixInitInScript)null;
+        private domNotificationManager m_notificationManager = null;
+        private domOptfile m_optFile = null;
+        private domDuctPostOptFile m_ductPostOptFile = null;
+        private domParamFixInitInScript m_paramFixInitInScript = null;
         protected bool m_bHideSpindleOnMoveRapid;
-        private domParameterBase m_azimuthAxisParameter = (domParameterBase)null;
-        private domParameterBase m_elevationAxisParameter = (domParameterBase)null;
-        private domAxisRotary m_azimuthAxis = (domAxisRotary)null;
-        private domAxisRotary m_elevationAxis = (domAxisRotary)null;
+        private domParameterBase m_azimuthAxisParameter = null;
+        private domParameterBase m_elevationAxisParameter = null;
+        private domAxisRotary m_azimuthAxis = null;
+        private domAxisRotary m_elevationAxis = null;
         private domBlock m_currentBlock;
         private double m_counterStart = 0.0;
-        private domBlockList m_currentBlockList = (domBlockList)null;
-        private domCommandBase m_currentCommand = (domCommandBase)null;
+        private domBlockList m_currentBlockList = null;
+        private domCommandBase m_currentCommand = null;
         protected bool m_bSortBlockLineByWordOrder = false;
         protected bool m_bBlockIsWholeWordOrder = false;
-        protected domBlockList m_dumpBlockList = (domBlockList)null;
+        protected domBlockList m_dumpBlockList = null;
         protected bool m_bUseSpecialM1Resolver = false;
         protected bool m_blockOrder;
     }

@@ -436,7 +436,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         "var m_arr_m1_last_value  = [\"-1\", \"{0}\", \"{1}\"];", spindleOnVal, coolantOffVal );
 
       m_optFile.Script.AppendUiText( Resources.SpindleAndCoolantResolver );
-      spindleMode = (object)m_optFile.Parameters.ByName[ "Spindle Mode" ].ParameterValue as domParameterValueGroup;
+      spindleMode = m_optFile.Parameters.ByName[ "Spindle Mode" ].ParameterValue as domParameterValueGroup;
 
       if ( !spindleMode.States.ContainsKey( "NULL" ) )
       {
@@ -825,7 +825,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       FixNotInitialisableParams();
       domBlockItemText newLine = domFactory<domBlockListFactory>.Instance.CreateBlockItemText( Environment.NewLine );
       newLine.Dependency = eDependency.Static;
-      ( (domBlock)workPlaneEnd.Blocks.Last ).Add( newLine );
+      workPlaneEnd.Blocks.Last.Add( newLine );
     }
 
     // Sets the initial value of a parameter, whether it is output then, and when; the script initialises a read-only one

@@ -13,13 +13,13 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
   {
     private static domOptfile CreateBlankOptfile()
     {
-      domOptfile domOptfile = (domOptfile) domFactory<domOptfileFactory>.Instance.CreateOptfile();
-      foreach (domParameterBase parameterBase in ((domMapList<domParameterBase>) domOptfile.Parameters).Values)
+      domOptfile domOptfile = domFactory<domOptfileFactory>.Instance.CreateOptfile();
+      foreach (domParameterBase parameterBase in domOptfile.Parameters.Values)
         parameterBase.IsReadOnly = false;
-      (((IDictionary<string, domParameterBase>) domOptfile.Parameters.ByName)["Drilling Clear Plane"] as domParameterDrilling).Origin = eOrigin.DP_ORIGIN_CURRENT;
-      (((IDictionary<string, domParameterBase>) domOptfile.Parameters.ByName)["Drilling Total Depth"] as domParameterDrilling).Origin = eOrigin.DP_ORIGIN_CURRENT;
-      (((IDictionary<string, domParameterBase>) domOptfile.Parameters.ByName)["Drilling Hole Top"] as domParameterDrilling).Origin = eOrigin.DP_ORIGIN_CURRENT;
-      (((IDictionary<string, domParameterBase>) domOptfile.Parameters.ByName)["Drilling Retract 2nd Height"] as domParameterDrilling).Origin = eOrigin.DP_ORIGIN_CURRENT;
+      (domOptfile.Parameters.ByName["Drilling Clear Plane"] as domParameterDrilling).Origin = eOrigin.DP_ORIGIN_CURRENT;
+      (domOptfile.Parameters.ByName["Drilling Total Depth"] as domParameterDrilling).Origin = eOrigin.DP_ORIGIN_CURRENT;
+      (domOptfile.Parameters.ByName["Drilling Hole Top"] as domParameterDrilling).Origin = eOrigin.DP_ORIGIN_CURRENT;
+      (domOptfile.Parameters.ByName["Drilling Retract 2nd Height"] as domParameterDrilling).Origin = eOrigin.DP_ORIGIN_CURRENT;
       domOptfile.Parameters["CU"].IsReadOnly = true;
       domOptfile.Parameters["PL"].IsReadOnly = true;
       domOptfile.Parameters["SJ"].IsReadOnly = true;
@@ -33,31 +33,31 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       domOptfile.Parameters["Y"].IsReadOnly = true;
       domOptfile.Parameters["Z"].IsReadOnly = true;
       domOptfile.Parameters["NO"].IsReadOnly = true;
-      ((IDictionary<string, domParameterBase>) domOptfile.Parameters.ByName)["Drilling Total Depth"].IsReadOnly = true;
-      domParameterUser domParameterUser1 = domFactory<domParameterFactory>.Instance.CreateParameterUser(domGuid.Create(), "Clamp", (domParameterValueBase) domFactory<domParameterFactory>.Instance.CreateParameterValueGroup(new string[2]
+      domOptfile.Parameters.ByName["Drilling Total Depth"].IsReadOnly = true;
+      domParameterUser clamp = domFactory<domParameterFactory>.Instance.CreateParameterUser(domGuid.Create(), "Clamp", domFactory<domParameterFactory>.Instance.CreateParameterValueGroup(new string[2]
       {
                 "ON",
                 "OFF"
       }, "ON"), eNcbUnits.DP_NCBUNITS_UNDEFINED);
-      domParameterUser1.Format = domOptfile.Formats["0"];
-      domOptfile.Parameters.Add(domParameterUser1);
-      domParameterUser domParameterUser2 = domFactory<domParameterFactory>.Instance.CreateParameterUser(domGuid.Create(), "Azimuth Clamp", (domParameterValueBase) domFactory<domParameterFactory>.Instance.CreateParameterValueGroup(new string[2]
+      clamp.Format = domOptfile.Formats["0"];
+      domOptfile.Parameters.Add(clamp);
+      domParameterUser azimuthClamp = domFactory<domParameterFactory>.Instance.CreateParameterUser(domGuid.Create(), "Azimuth Clamp", domFactory<domParameterFactory>.Instance.CreateParameterValueGroup(new string[2]
       {
                 "ON",
                 "OFF"
       }, "OFF"), eNcbUnits.DP_NCBUNITS_UNDEFINED);
-      domParameterUser2.Format = domOptfile.Formats["0"];
-      domOptfile.Parameters.Add(domParameterUser2);
-      domParameterUser domParameterUser3 = domFactory<domParameterFactory>.Instance.CreateParameterUser(domGuid.Create(), "Data Type", (domParameterValueBase) domFactory<domParameterFactory>.Instance.CreateParameterValueGroup(new string[2]
+      azimuthClamp.Format = domOptfile.Formats["0"];
+      domOptfile.Parameters.Add(azimuthClamp);
+      domParameterUser dataType = domFactory<domParameterFactory>.Instance.CreateParameterUser(domGuid.Create(), "Data Type", domFactory<domParameterFactory>.Instance.CreateParameterValueGroup(new string[2]
       {
                 "INCREMENTAL",
                 "ABSOLUTE"
       }, "ABSOLUTE"), eNcbUnits.DP_NCBUNITS_UNDEFINED);
-      domParameterUser3.Format = domOptfile.Formats["0"];
-      domOptfile.Parameters.Add(domParameterUser3);
+      dataType.Format = domOptfile.Formats["0"];
+      domOptfile.Parameters.Add(dataType);
       domOptfile.Commands["SY"].State = eCommandState.DP_COMMANDSTATE_ON;
       domOptfile.Commands["SY"].DisallowedMessage = string.Empty;
-      foreach (domCommandBase domCommandBase in domOptfile.Commands.Find((Predicate<domCommandBase>) (a_cmd => a_cmd.Category == eCommandCategory.DP_COMMANDCATEGORY_DRILLING)))
+      foreach (domCommandBase domCommandBase in domOptfile.Commands.Find(a_cmd => a_cmd.Category == eCommandCategory.DP_COMMANDCATEGORY_DRILLING))
       {
         domCommandBase.State = eCommandState.DP_COMMANDSTATE_ON;
         domCommandBase.DisallowedMessage = string.Empty;
@@ -74,8 +74,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
     {
       if (a_item.ValueHolder.Type == eParameterValueHolderType.CONSTANT)
       {
-        domBlockItemParameter blockItemParameter = a_item;
-        blockItemParameter.ValueHolder.Value = (object) FormatNumber(blockItemParameter.ValueHolder.Value.ToString(), a_item.Reference.Format);
+        a_item.ValueHolder.Value = FormatNumber(a_item.ValueHolder.Value.ToString(), a_item.Reference.Format);
       }
       if (a_word.Format.TapePosition < 0)
       {
@@ -109,7 +108,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       domBlockItemText.Dependency = eDependency.DP_DEPENDENCY_TARGET;
       domBlockItemText.Links.Add(domFactory<domBlockListFactory>.Instance.CreateLink(true, a_param));
       domBlockItemText.Text = domBlockItemText.Text.PadLeft(formatPropertyValue);
-      ((IList<IBlockItem>) this.m_currentBlock).Add((IBlockItem) domBlockItemText);
+      this.m_currentBlock.Add(domBlockItemText);
     }
 
     private void InitialiseGroupParamValues()
@@ -140,14 +139,14 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
           str = str.TrimStart('0');
           str = this.FormatNumber(str, a_parameter.Format);
           str = this.ApplyLeadingZeros(str, a_parameter);
-          if (a_parameter.Format.DecimalZero == eDecimalZero.DP_DECIMALZERO_ON && (int) str[str.Length - 1] == 46)
+          if (a_parameter.Format.DecimalZero == eDecimalZero.DP_DECIMALZERO_ON && str[str.Length - 1] == '.')
             str += "0";
         }
         else
           str = this.GetZeroString(a_parameter.Format);
         if (a_parameter.Format.SignOutput == eSignOutput.DP_SIGNOUTPUT_ON && num >= 0)
         {
-          if (a_parameter.Format.LeadingZeros && (int) str[0] == 48 && num != 0)
+          if (a_parameter.Format.LeadingZeros && str[0] == '0' && num != 0)
             str = str.Remove(0, 1);
           str = "+" + str;
         }
@@ -169,7 +168,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         if (str.Length < width)
           str = str.PadLeft(Math.Min(width, a_format.Width), '0');
       }
-      if (!string.IsNullOrEmpty(str) && ((int) str[str.Length - 1] == 46 || (int) str[str.Length - 1] == 44) && a_format.DecimalZero == eDecimalZero.DP_DECIMALZERO_ON)
+      if (!string.IsNullOrEmpty(str) && (str[str.Length - 1] == '.' || str[str.Length - 1] == ',') && a_format.DecimalZero == eDecimalZero.DP_DECIMALZERO_ON)
         str += "0";
       if (!a_format.DecimalSeparator)
       {
@@ -188,8 +187,8 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         if (!str.Contains("."))
           str += ".";
         str += "E-";
-        string input = a_isMetric ? a_format.Metric.DecimalPlaces.ToString() : a_format.Imperial.DecimalPlaces.ToString();
-        str += input.PadLeft(a_format.Exponent, '0');
+        string decimalPlaces = a_isMetric ? a_format.Metric.DecimalPlaces.ToString() : a_format.Imperial.DecimalPlaces.ToString();
+        str += decimalPlaces.PadLeft(a_format.Exponent, '0');
       }
       return str;
     }
@@ -207,13 +206,13 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
           break;
         }
       }
-      return (domParameterBase) domParameterUser;
+      return domParameterUser;
     }
 
     private void AssignCodeGroupsWithParameters()
     {
       foreach (domCodeGroup domCodeGroup in this.m_ductPostOptFile.CodeGroups.Values)
-        domCodeGroup.Parameter = ((IDictionary<string, domParameterBase>) this.m_optFile.Parameters.ByName)[domCodeGroup.Name];
+        domCodeGroup.Parameter = this.m_optFile.Parameters.ByName[domCodeGroup.Name];
     }
 
     private void InsertNestedCommand(
@@ -224,7 +223,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       a_host.State = eCommandState.DP_COMMANDSTATE_OFF;
       domBlockNestedCommand blockNestedCommand = domFactory<domBlockListFactory>.Instance.CreateBlockNestedCommand(a_nested);
       blockNestedCommand.AdvancedMode = a_bAdvanced;
-      ((IList<domBlock>) a_host.Blocks).Insert(0, (domBlock) blockNestedCommand);
+      a_host.Blocks.Insert(0, blockNestedCommand);
     }
 
     private void InsertParamItem(
@@ -242,7 +241,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         a_item.OutputToTape = eOutputToTape.DP_OUTPUTTOTAPE_NEVER;
         a_item.Dependency = eDependency.DP_DEPENDENCY_TARGET;
       }
-      ((IList<IBlockItem>) a_targetBlock).Insert(a_position, (IBlockItem) a_item);
+      a_targetBlock.Insert(a_position, a_item);
     }
 
     private void SetOutputToTapeSpindleMode(domBlockList a_blockList, eOutputToTape a_val)
@@ -276,9 +275,9 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       domParameterBase a_refParam,
       eOutputToTape a_val)
     {
-      foreach (IBlockItem obj in (IEnumerable<IBlockItem>) a_blockList.Items)
+      foreach (IBlockItem obj in a_blockList.Items)
       {
-        if (obj is domBlockItemParameter blockItemParameter && ((IReferring) obj).Reference == (object) a_refParam && blockItemParameter.ValueHolder.Value == null)
+        if (obj is domBlockItemParameter blockItemParameter && ((IReferring) obj).Reference == a_refParam && blockItemParameter.ValueHolder.Value == null)
           blockItemParameter.OutputToTape = a_val;
       }
     }
@@ -289,26 +288,26 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       {
         return new object[20]
         {
-                    (object) this.m_ductPostOptFile.Flags["character 1"],
-                    (object) this.m_ductPostOptFile.Flags["character 2"],
-                    (object) this.m_ductPostOptFile.Flags["character 3"],
-                    (object) this.m_ductPostOptFile.Flags["character 4"],
-                    (object) this.m_ductPostOptFile.Flags["character 5"],
-                    (object) this.m_ductPostOptFile.Flags["character 6"],
-                    (object) this.m_ductPostOptFile.Flags["character 7"],
-                    (object) this.m_ductPostOptFile.Flags["character 8"],
-                    (object) this.m_ductPostOptFile.Flags["character 9"],
-                    (object) this.m_ductPostOptFile.Flags["character 10"],
-                    (object) this.m_ductPostOptFile.Flags["character 11"],
-                    (object) this.m_ductPostOptFile.Flags["character 12"],
-                    (object) this.m_ductPostOptFile.Flags["character 13"],
-                    (object) this.m_ductPostOptFile.Flags["character 14"],
-                    (object) this.m_ductPostOptFile.Flags["character 15"],
-                    (object) this.m_ductPostOptFile.Flags["character 16"],
-                    (object) this.m_ductPostOptFile.Flags["character 17"],
-                    (object) this.m_ductPostOptFile.Flags["character 18"],
-                    (object) this.m_ductPostOptFile.Flags["character 19"],
-                    (object) this.m_ductPostOptFile.Flags["character 20"]
+                    this.m_ductPostOptFile.Flags["character 1"],
+                    this.m_ductPostOptFile.Flags["character 2"],
+                    this.m_ductPostOptFile.Flags["character 3"],
+                    this.m_ductPostOptFile.Flags["character 4"],
+                    this.m_ductPostOptFile.Flags["character 5"],
+                    this.m_ductPostOptFile.Flags["character 6"],
+                    this.m_ductPostOptFile.Flags["character 7"],
+                    this.m_ductPostOptFile.Flags["character 8"],
+                    this.m_ductPostOptFile.Flags["character 9"],
+                    this.m_ductPostOptFile.Flags["character 10"],
+                    this.m_ductPostOptFile.Flags["character 11"],
+                    this.m_ductPostOptFile.Flags["character 12"],
+                    this.m_ductPostOptFile.Flags["character 13"],
+                    this.m_ductPostOptFile.Flags["character 14"],
+                    this.m_ductPostOptFile.Flags["character 15"],
+                    this.m_ductPostOptFile.Flags["character 16"],
+                    this.m_ductPostOptFile.Flags["character 17"],
+                    this.m_ductPostOptFile.Flags["character 18"],
+                    this.m_ductPostOptFile.Flags["character 19"],
+                    this.m_ductPostOptFile.Flags["character 20"]
         };
       }
     }
@@ -319,7 +318,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       a_blockList.Items.CopyTo(array, 0);
       foreach (IBlockItem blockItem in array)
       {
-        if (blockItem != null && ((IReferring) blockItem).Reference == (object) a_refParam)
+        if (blockItem != null && ((IReferring) blockItem).Reference == a_refParam)
           blockItem.RemoveItselfFromParent();
       }
     }
@@ -348,7 +347,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         if (a_axisItr.Current.Type == eAxisType.DP_AXISTYPE_ROTARY)
           return a_axisItr.Current as domAxisRotary;
       }
-      return (domAxisRotary) null;
+      return null;
     }
 
     // a DuctPost axis key that has a word makes the machine rotate about that axis
@@ -356,10 +355,10 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
     {
       domKey azimuth = this.m_ductPostOptFile.Keys["azimuth axis"];
       domKey elevation = this.m_ductPostOptFile.Keys["elevation axis"];
-      this.m_azimuthAxisParameter = azimuth.IsAssigned ? azimuth.Parameter : (domParameterBase) null;
-      this.m_elevationAxisParameter = elevation.IsAssigned ? elevation.Parameter : (domParameterBase) null;
+      this.m_azimuthAxisParameter = azimuth.IsAssigned ? azimuth.Parameter : null;
+      this.m_elevationAxisParameter = elevation.IsAssigned ? elevation.Parameter : null;
       this.m_optFile.Kinematics = this.CreateKinematics(this.m_azimuthAxisParameter == null, this.m_elevationAxisParameter == null);
-      IEnumerator<IAxis> axes = (IEnumerator<IAxis>) this.m_optFile.Kinematics.Axes.GetEnumerator();
+      IEnumerator<IAxis> axes = this.m_optFile.Kinematics.Axes.GetEnumerator();
       if (this.m_azimuthAxisParameter != null)
         this.m_azimuthAxis = this.FindNextRotaryAxis(axes);
       if (this.m_elevationAxisParameter != null)
