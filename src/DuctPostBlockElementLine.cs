@@ -37,8 +37,8 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
             Comparison<domDuctPostBlockItem> comparison = new Comparison<domDuctPostBlockItem>(
                 (a_bi1, a_bi2) =>
                 {
-                    int val1 = GetRangOfBlockItem(a_bi1, a_wordOrder);
-                    int val2 = GetRangOfBlockItem(a_bi2, a_wordOrder);
+                    int val1 = GetRankOfBlockItem(a_bi1, a_wordOrder);
+                    int val2 = GetRankOfBlockItem(a_bi2, a_wordOrder);
                     return val1 - val2;
                 });
 
@@ -75,7 +75,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
                 }
                 if (i < this.Count - 1 && this[i].WordName != string.Empty && this[i].WordName == this[i + 1].WordName)
                 {
-                    if (MergeDublicatedWords(this[i], this[i + 1]))
+                    if (MergeDuplicatedWords(this[i], this[i + 1]))
                     {
                         this.RemoveAt(i + 1);
                     }
@@ -89,7 +89,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
             } // for (int i = 0; i < this.Count; i++)
         }
 
-        protected bool MergeDublicatedWords(domDuctPostBlockItem a_item1, domDuctPostBlockItem a_item2)
+        protected bool MergeDuplicatedWords(domDuctPostBlockItem a_item1, domDuctPostBlockItem a_item2)
         {
             if (a_item1.OutputToTape == eOutputToTape.Yes || a_item2.OutputToTape == eOutputToTape.Yes)
             {
@@ -120,7 +120,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
             return true;
         }
 
-        protected int GetRangOfBlockItem(domDuctPostBlockItem a_item, List<string> a_wordOrder)
+        protected int GetRankOfBlockItem(domDuctPostBlockItem a_item, List<string> a_wordOrder)
         {
             if (a_item.Type == eBlockItemType.Comment)
             {

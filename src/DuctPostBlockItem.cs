@@ -7,7 +7,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 {
     public abstract class domDuctPostBlockItem
     {
-        private Optfile.eOutputToTape m_outputAlways  = Optfile.eOutputToTape.Unknown;
+        private Optfile.eOutputToTape m_outputToTape  = Optfile.eOutputToTape.Unknown;
         protected bool m_bContainsSemicolon = true;
         private eBlockItemType m_type = eBlockItemType.Unknown;
 
@@ -22,12 +22,12 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 
         public Veltelio.Postprocessor.Dom.Optfile.eOutputToTape OutputToTape
         {
-            get { return m_outputAlways; }
+            get { return m_outputToTape; }
             set
             {
-                if (m_outputAlways != Optfile.eOutputToTape.No)
+                if (m_outputToTape != Optfile.eOutputToTape.No)
                 {
-                    m_outputAlways = value;
+                    m_outputToTape = value;
                 }
             }
         }

@@ -138,7 +138,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       m_dValue = a_dValue;
     }
 
-    // $Varible is found in $Edit
+    // $Variable is found in $Edit
     public string Variable { get { return m_sVariable; } set { m_sVariable = value; } }
 
     public double Value { get { return m_dValue; } set { m_dValue = value; } }
@@ -162,7 +162,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 
     private string m_sVariable;
 
-    // $Varible is found in $Set
+    // $Variable is found in $Set
     public string Variable { get { return m_sVariable; } set { m_sVariable = value; } }
 
     private bool m_bValue;

@@ -170,7 +170,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
             m_currentBlock.Add(item);
         }
 
-        protected void SeParamToZeroRotary (domWord a_word)
+        protected void SetParamToZeroRotary (domWord a_word)
         {
             if (a_word.Parameter != null)
             {

@@ -64,28 +64,28 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         m_ductPostOptFile.Words[ "G3" ].IsSystem = false;
       }
 
-      domCommandBase upOptfileEnd = m_optFile.Commands[ "TE" ];
-      domCommandBase downOptfileEnd = m_optFile.Commands[ "SY" ];
-      domCommandBase spindleOff = m_optFile.Commands[ "PS" ];
-      domCommandBase clampOn = m_optFile.Commands[ "LT" ];
-      domCommandBase clampOff = m_optFile.Commands[ "LF" ];
-      domCommandBase homePreamble = m_optFile.Commands[ "TPH" ];
-      domCommandBase moveRelative = m_optFile.Commands[ "LM" ];
-      domCommandBase moveRapid = m_optFile.Commands[ "RM" ];
-      domCommandBase workPlaneAngles = m_optFile.Commands[ "BR" ];
-      domCommandBase workPlaneEnd = m_optFile.Commands[ "PE" ];
-      domCommandBase upOptCheckItem = null;
+      domCommandBase toolpathEnd = m_optFile.Commands[ "TE" ];
+      domCommandBase cycleStart = m_optFile.Commands[ "SY" ];
+      domCommandBase programStart = m_optFile.Commands[ "PS" ];
+      domCommandBase loadTool = m_optFile.Commands[ "LT" ];
+      domCommandBase loadToolFirst = m_optFile.Commands[ "LF" ];
+      domCommandBase toolpathHeader = m_optFile.Commands[ "TPH" ];
+      domCommandBase linearMove = m_optFile.Commands[ "LM" ];
+      domCommandBase rapidMove = m_optFile.Commands[ "RM" ];
+      domCommandBase firstMove = m_optFile.Commands[ "BR" ];
+      domCommandBase programEnd = m_optFile.Commands[ "PE" ];
+      domCommandBase messageCommand = null;
       domBranchedBlockData branchedBlockCommandCodes;
-      StringBuilder moveRelativeBuilder, endTLO;
-      string cmdName_m1OutputIsCoolant, managedSpindleName;
+      StringBuilder linearMoveBuilder, endTLO;
+      string managedCoolantName, managedSpindleName;
       domParameterValueGroup spindleMode;
       double spindleOutput0, spindleOutput1, spindleOutput2, spindleOutput3, coolantOutput0, coolantOutput1;
       int resSpindle, resCoolant;
       bool forceM1Check, spindleCoolantOutputIsM1;
 
-      foreach ( string wordName in new string[] { "RM", "LM" } )
+      foreach ( string commandId in new string[] { "RM", "LM" } )
       {
-         m_cmdFunctions.Get( wordName ).Body.AppendLine( Resources.ScriptSkipZeroMoves );
+         m_cmdFunctions.Get( commandId ).Body.AppendLine( Resources.ScriptSkipZeroMoves );
       }
 
       if ( m_bHideSpindleOnMoveRapid )
@@ -107,32 +107,32 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         m_cmdFunctions.Get( "WSE" ).End.AppendLine( "  m_bAfterWorkplaneSegment = true;" );
       }
 
-      if ( clampOff.Blocks.IsEmpty )
+      if ( loadToolFirst.Blocks.IsEmpty )
       {
-        InsertNestedCommand( clampOn, clampOff, false );
-        clampOff.State = eCommandState.None;
+        InsertNestedCommand( loadTool, loadToolFirst, false );
+        loadToolFirst.State = eCommandState.None;
       }
 
 
-      upOptCheckItem = m_optFile.Commands[ "ST" ];
+      messageCommand = m_optFile.Commands[ "ST" ];
       if ( (bool)m_ductPostOptFile.Flags[ "message output" ] && m_ductPostOptFile.WordOrder.Contains( "msg" ) )
       {
         //Set to output. Even if the ED information doesn't include a word to output,
         //we must add a comment anyway.
-        upOptCheckItem.State = eCommandState.None;
-        if ( upOptCheckItem.Blocks.Count == 0 )    //DPT-3086
+        messageCommand.State = eCommandState.None;
+        if ( messageCommand.Blocks.Count == 0 )    //DPT-3086
         {
           domBlock outputMsg = domFactory<domBlockListFactory>.Instance.CreateBlock();
           outputMsg.Add( domFactory<domBlockListFactory>.Instance.CreateBlockItemParameter( m_optFile.Parameters[ "N" ] ) );
           outputMsg.Add( domFactory<domBlockListFactory>.Instance.CreateBlockItemCommentStart() );
           outputMsg.Add( domFactory<domBlockListFactory>.Instance.CreateBlockItemParameter( m_optFile.Parameters[ "ST" ] ) );
           outputMsg.Add( domFactory<domBlockListFactory>.Instance.CreateBlockItemCommentEnd() );
-          upOptCheckItem.Blocks.Add( outputMsg );
+          messageCommand.Blocks.Add( outputMsg );
         }
       }
       else
       {
-        upOptCheckItem.State = eCommandState.NoOutput;
+        messageCommand.State = eCommandState.NoOutput;
       }
 
       if ( m_ppFunList.Count > 0 || m_optFile.Parameters.ByName.ContainsKey( "argument" ) )
@@ -206,69 +206,69 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       branchedBlockCommandCodes = ReadBranchedBlock( "specialrecordcode", m_ductPostOptFile.Blocks[ "special record" ] );
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "99" ) )
       {
-        upOptfileEnd.Blocks.AddRange( branchedBlockCommandCodes.Branches[ "99" ] );
-        upOptfileEnd.State = eCommandState.None;
+        toolpathEnd.Blocks.AddRange( branchedBlockCommandCodes.Branches[ "99" ] );
+        toolpathEnd.State = eCommandState.None;
       }
 
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "70" ) )
       {
-        downOptfileEnd.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "70" ] );
+        cycleStart.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "70" ] );
       }
 
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "60" ) )
       {
-        spindleOff.Blocks.AddRange( branchedBlockCommandCodes.Branches[ "60" ] );
+        programStart.Blocks.AddRange( branchedBlockCommandCodes.Branches[ "60" ] );
       }
 
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "42" ) )
       {
-        homePreamble.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "42" ] );
+        toolpathHeader.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "42" ] );
       }
 
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "40" ) )
       {
-        homePreamble.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "40" ] );
+        toolpathHeader.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "40" ] );
       }
 
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "39" ) )
       {
-        homePreamble.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "39" ] );
+        toolpathHeader.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "39" ] );
       }
 
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "34" ) )
       {
-        downOptfileEnd.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "34" ] );
+        cycleStart.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "34" ] );
       }
 
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "33" ) )
       {
-        downOptfileEnd.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "33" ] );
+        cycleStart.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "33" ] );
       }
 
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "24" ) )
       {
-        downOptfileEnd.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "24" ] );
+        cycleStart.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "24" ] );
       }
 
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "23" ) )
       {
-        downOptfileEnd.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "23" ] );
+        cycleStart.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "23" ] );
       }
 
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "21" ) )
       {
-        downOptfileEnd.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "21" ] );
+        cycleStart.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "21" ] );
       }
 
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "10" ) )
       {
-        homePreamble.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "10" ] );
+        toolpathHeader.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "10" ] );
       }
 
       if ( branchedBlockCommandCodes.Branches.ContainsKey( "1" ) )
       {
-        clampOn.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "1" ] );
-        clampOff.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "1" ] );
+        loadTool.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "1" ] );
+        loadToolFirst.Blocks.InsertRange( 0, branchedBlockCommandCodes.Branches[ "1" ] );
       }
 
       HandleCycleStart();
@@ -277,15 +277,15 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       if ( m_ductPostOptFile.Flags[ "workplane angles" ].ToString() != "none" )
       {
         //Fix 67
-        moveRapid.Blocks.Clear();
-        InsertNestedCommand( moveRelative, moveRapid, true );
+        rapidMove.Blocks.Clear();
+        InsertNestedCommand( linearMove, rapidMove, true );
         m_cmdFunctions.Get( "RM" ).Body.Clear();
         //clear the response function so there is no possibility of a correction move.
         m_cmdFunctions.Get( "RM" ).Body.AppendLine( "  SetParam(\"%p(Motion Mode)%\", \"LIN\");" );
         m_cmdFunctions.Get( "RM" ).Body.AppendLine( "  SetParam(\"%p(Feed Rate)%\", optfile.General.FeedrateMaxRapid);" );
       }
 
-      moveRelativeBuilder = m_cmdFunctions.Get( "LM" ).Body;
+      linearMoveBuilder = m_cmdFunctions.Get( "LM" ).Body;
 
       if ( (bool)m_ductPostOptFile.Flags[ "retract at angular limit" ] )
       {
@@ -314,10 +314,10 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         if ( m_optFile.RetractReconfigure.WithdrawalDistance == 0
              && m_ductPostOptFile.Flags.GetValue<string>( "retract and reconfigure style" ) != "none" )
         {
-          moveRelativeBuilder.AppendLine( "  if(m_reconfiguring) {" );
-          moveRelativeBuilder.AppendLine( string.Format(
+          linearMoveBuilder.AppendLine( "  if(m_reconfiguring) {" );
+          linearMoveBuilder.AppendLine( string.Format(
             "  SetParam(\"%p({0})%\", GetParamPrevValue(\"%p({0})%\"));", m_ductPostOptFile.Keys[ "feedrate" ].CorrespondingParameter.Name ) );
-          moveRelativeBuilder.AppendLine( "}" );
+          linearMoveBuilder.AppendLine( "}" );
         }
         else if ( m_ductPostOptFile.Flags.GetValue<string>( "retract and reconfigure style" ).Equals( "none" ) )
         {
@@ -329,9 +329,9 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
                            m_ductPostOptFile.Keys[ "z coordinate" ].CorrespondingParameter.Name,
                            m_ductPostOptFile.Keys[ "feedrate" ].CorrespondingParameter.Name )
             );
-          moveRelativeBuilder.AppendLine( "  if(m_reconfiguring) {" );
-          moveRelativeBuilder.AppendLine( "    return MoveRetractReconfigure();" );
-          moveRelativeBuilder.AppendLine( "  }" );
+          linearMoveBuilder.AppendLine( "  if(m_reconfiguring) {" );
+          linearMoveBuilder.AppendLine( "    return MoveRetractReconfigure();" );
+          linearMoveBuilder.AppendLine( "  }" );
         }
       }
 
@@ -404,7 +404,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       //Spindle mode
       managedSpindleName = "M1";
 
-      cmdName_m1OutputIsCoolant = "M1";
+      managedCoolantName = "M1";
 
       if ( a_item.Codes[ "spindle on cw" ].Word != null )
       {
@@ -413,7 +413,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 
       if ( a_item.Codes[ "coolant off" ].Word != null )
       {
-        cmdName_m1OutputIsCoolant = a_item.Codes[ "coolant off" ].Word.Name;
+        managedCoolantName = a_item.Codes[ "coolant off" ].Word.Name;
       }
 
       m_optFile.Script.AppendUiText( "var m_m1_mode = 1;" + Environment.NewLine );
@@ -508,7 +508,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       m_cmdFunctions.Get( "LT" ).Body.AppendLine( "  if (bUpdateM1){SetUpdatedProperty(\"%p(M1)%\", true);}" );
       m_cmdFunctions.Get( "LT" ).End.AppendLine( "  if (bUpdateM1){SetUpdatedProperty(\"%p(M1)%\", false);}" );
 
-      ( (domMapListOfNamed<domCommandBase>)m_optFile.Commands ).ByName[ "go home preamble" ].Advanced = "ClearM1Spindle";
+      m_optFile.Commands.ByName[ "go home preamble" ].Advanced = "ClearM1Spindle";
 
       if ( spindleCoolantOutputIsM1 || spindleOutput0 == 2.0 )
       {
@@ -536,7 +536,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         }
         else if ( forceM1Check )
         {
-          if ( cmdName_m1OutputIsCoolant == "M1" )
+          if ( managedCoolantName == "M1" )
           {
             m_cmdFunctions.Get( "BR" ).Body.AppendLine( "  SetCoolantModeToM1();" );
             m_cmdFunctions.Get( "BR" ).Body.AppendLine( "  SetSpindleModeToM1IgnoreDefault();" );
@@ -545,12 +545,12 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
           }
           else
           {
-            m_cmdFunctions.Get( "BR" ).Body.AppendLine( string.Format( "  SetCoolantModeTo{0}();", cmdName_m1OutputIsCoolant ) );
+            m_cmdFunctions.Get( "BR" ).Body.AppendLine( string.Format( "  SetCoolantModeTo{0}();", managedCoolantName ) );
             m_cmdFunctions.Get( "BR" ).Body.AppendLine( string.Format( "  SetSpindleModeTo{0}();", managedSpindleName ) );
             
-            if ( m_optFile.Parameters.ContainsName( cmdName_m1OutputIsCoolant ) )
+            if ( m_optFile.Parameters.ContainsName( managedCoolantName ) )
             {
-              m_cmdFunctions.Get( "BR" ).Body.AppendLine( string.Format( "  SetUpdatedProperty(\"%p({0})%\", true);", cmdName_m1OutputIsCoolant ) );
+              m_cmdFunctions.Get( "BR" ).Body.AppendLine( string.Format( "  SetUpdatedProperty(\"%p({0})%\", true);", managedCoolantName ) );
             }
           }
         }
@@ -558,7 +558,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         {
           if ( resCoolant > 0 )
           {
-            m_cmdFunctions.Get( "BR" ).Body.AppendLine( string.Format( "  SetCoolantModeTo{0}();", cmdName_m1OutputIsCoolant ) );
+            m_cmdFunctions.Get( "BR" ).Body.AppendLine( string.Format( "  SetCoolantModeTo{0}();", managedCoolantName ) );
           }
 
           if ( resSpindle > 0 )
@@ -701,31 +701,31 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         AuxExtraAddCoolantOff( m_optFile.Commands[ "CR" ] );
       }
 
-      m_cmdFunctions.Get( ( (domIdentified<IChild>)workPlaneEnd ).Id ).Start.AppendLine( "  var sRes = \"\"" );
-      m_cmdFunctions.Get( ( (domIdentified<IChild>)workPlaneEnd ).Id ).Start.AppendLine( "  if(GetParam(\"%p(Move Type)%\", false) != \"APPROACH\"){" );
+      m_cmdFunctions.Get( programEnd.Id ).Start.AppendLine( "  var sRes = \"\"" );
+      m_cmdFunctions.Get( programEnd.Id ).Start.AppendLine( "  if(GetParam(\"%p(Move Type)%\", false) != \"APPROACH\"){" );
       if ( m_optFile.Commands.ByName.ContainsKey( "go home preamble" ) )
       {
-        InsertNestedCommandInScript( workPlaneEnd, m_optFile.Commands.ByName[ "go home preamble" ] );
+        InsertNestedCommandInScript( programEnd, m_optFile.Commands.ByName[ "go home preamble" ] );
       }
 
       if ( (bool)m_ductPostOptFile.Flags[ "go home output" ] )
       {
         if ( m_optFile.Commands.ByName.ContainsKey( "go home xy move" ) )
         {
-          InsertNestedCommandInScript( workPlaneEnd, m_optFile.Commands.ByName[ "go home xy move" ] );
+          InsertNestedCommandInScript( programEnd, m_optFile.Commands.ByName[ "go home xy move" ] );
         }
 
         if ( m_optFile.Commands.ByName.ContainsKey( "go home z move" ) )
         {
-          InsertNestedCommandInScript( workPlaneEnd, m_optFile.Commands.ByName[ "go home z move" ] );
+          InsertNestedCommandInScript( programEnd, m_optFile.Commands.ByName[ "go home z move" ] );
         }
       }
 
-      m_cmdFunctions.Get( ( (domIdentified<IChild>)workPlaneEnd ).Id ).Start.AppendLine( "  }" );
+      m_cmdFunctions.Get( programEnd.Id ).Start.AppendLine( "  }" );
 
       if ( m_ductPostOptFile.Flags[ "workplane angles" ].ToString() != "none" )
       {
-        InsertNestedCommand( moveRelative, workPlaneAngles, false );
+        InsertNestedCommand( linearMove, firstMove, false );
       }
 
       m_optFile.Script.AppendUiText( Resources.ScriptMoveByMotionMode );
@@ -825,7 +825,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       FixNotInitialisableParams();
       domBlockItemText newLine = domFactory<domBlockListFactory>.Instance.CreateBlockItemText( Environment.NewLine );
       newLine.Dependency = eDependency.Static;
-      workPlaneEnd.Blocks.Last.Add( newLine );
+      programEnd.Blocks.Last.Add( newLine );
     }
 
     // Sets the initial value of a parameter, whether it is output then, and when; the script initialises a read-only one

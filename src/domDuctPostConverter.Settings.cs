@@ -420,13 +420,13 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
                 a_item.Name.Equals("move circle") || a_item.Name.Equals("go home xy move") || a_item.Name.Equals("go home z move"))
                 return;
 
-             foreach (string word in m_ductPostOptFile.WordOrder.Where(m_ductPostOptFile.Words.ContainsKey))
+             foreach (string wordName in m_ductPostOptFile.WordOrder.Where(m_ductPostOptFile.Words.ContainsKey))
              {
-                 domWord word1 = m_ductPostOptFile.Words[word];
-                 if (word1.Name != "G6" && word1.Name != "H" && (word1.Parameter != null))
+                 domWord word = m_ductPostOptFile.Words[wordName];
+                 if (word.Name != "G6" && word.Name != "H" && (word.Parameter != null))
                  {
-                     domDuctPostBlockItemWord referenced = new domDuctPostBlockItemWord(m_ductPostOptFile.Words[word]);
-                     if (word1.Format.GetModal(word1, m_blockOrder) && word1.Format.GetPermanent(word1))
+                     domDuctPostBlockItemWord referenced = new domDuctPostBlockItemWord(word);
+                     if (word.Format.GetModal(word, m_blockOrder) && word.Format.GetPermanent(word))
                          referenced.OutputToTape = eOutputToTape.Permanent;
                      a_item.Elements.AddItem(referenced, false);
                  }

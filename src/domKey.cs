@@ -9,7 +9,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
     public class domKey : domWordContainer
     {
         public List<string> ActivatingBlocks = new List<string>();
-        private Optfile.eValueType m_vt;
+        private Optfile.eValueType m_valueType;
 
         public domKey(string a_sName)
         {
@@ -70,11 +70,11 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
                     return Optfile.eValueType.String;
                 }
 
-                return m_vt;
+                return m_valueType;
             }
             set
             {
-                m_vt = value;
+                m_valueType = value;
             }
         }
     }

@@ -14,10 +14,10 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         public bool CriticalLimitExceeded { get { return (this.Quality > CriticalLimit); } }
         public bool LimitExceeded { get { return (this.Quality > Limit); } }
 
-        public domOptfileComplexityCriterion(eComplexityCriterion a_eId, double a_iWeight, int a_iLimit, int a_iCriticalLimit)
+        public domOptfileComplexityCriterion(eComplexityCriterion a_eId, double a_dWeight, int a_iLimit, int a_iCriticalLimit)
         {
             this.Id = a_eId;
-            this.Weight = a_iWeight;
+            this.Weight = a_dWeight;
             this.Quality = 0;
             this.Limit = a_iLimit;
             this.CriticalLimit = a_iCriticalLimit;
