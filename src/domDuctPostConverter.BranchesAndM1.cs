@@ -121,9 +121,9 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
       }
 
       block.Add(itemN);
-      domLinkList elinkedParamList = domFactory<domBlockListFactory>.Instance.CreateLinkList();
-      elinkedParamList.Add(domFactory<domBlockListFactory>.Instance.CreateLink(true, m_optFile.Parameters["CO"]));
-      domBlockItemText space = domFactory<domBlockListFactory>.Instance.CreateBlockItemText(" ", elinkedParamList);
+      domLinkList linkedParams = domFactory<domBlockListFactory>.Instance.CreateLinkList();
+      linkedParams.Add(domFactory<domBlockListFactory>.Instance.CreateLink(true, m_optFile.Parameters["CO"]));
+      domBlockItemText space = domFactory<domBlockListFactory>.Instance.CreateBlockItemText(" ", linkedParams);
       space.OutputToTape = eOutputToTape.No;
       block.Add(space);
       block.Add(coolant);

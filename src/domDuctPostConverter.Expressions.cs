@@ -160,19 +160,19 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 
                 AssignCodeGroupsWithParameters();
 
-                domWord gsOff = (a_item.Codes["coolant off"].Word != null) ? a_item.Codes["coolant off"].Word : a_item.Codes["coolant on"].Word;
-                domWord spOff = (a_item.Codes["spindle off"].Word != null) ? a_item.Codes["spindle off"].Word : a_item.Codes["spindle on cw"].Word;
+                domWord coolantWord = (a_item.Codes["coolant off"].Word != null) ? a_item.Codes["coolant off"].Word : a_item.Codes["coolant on"].Word;
+                domWord spindleWord = (a_item.Codes["spindle off"].Word != null) ? a_item.Codes["spindle off"].Word : a_item.Codes["spindle on cw"].Word;
 
                 m_bUseSpecialM1Resolver = false;
 
-                if (gsOff != null)
+                if (coolantWord != null)
                 {
-                    m_bUseSpecialM1Resolver = (gsOff.Name == "M1");
+                    m_bUseSpecialM1Resolver = (coolantWord.Name == "M1");
                 }
 
-                if (spOff != null)
+                if (spindleWord != null)
                 {
-                    m_bUseSpecialM1Resolver = m_bUseSpecialM1Resolver || (spOff.Name == "M1");
+                    m_bUseSpecialM1Resolver = m_bUseSpecialM1Resolver || (spindleWord.Name == "M1");
                 }
 
                 InitialiseKinematics();
@@ -474,11 +474,10 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 
     private domWord TreatExpressionAsWord(domExpressionIndexer a_expression)
     {
-      domExpressionIndexer indexer = a_expression;
       if (a_expression.Index.Type != eExpressionType.Value)
         throw new uException("word index must be constant");
 
-      int index = int.Parse(indexer.Index.ToString());
+      int index = int.Parse(a_expression.Index.ToString());
       if (index > m_ductPostOptFile.WordSequence.Count)
         throw new uException("word index is out of range");
 

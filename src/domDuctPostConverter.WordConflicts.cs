@@ -95,40 +95,40 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 
 		private Boolean CheckExcessiveWordAssignation(domWord a_word, IExpression a_expr)
 		{
-			String sWord1 = a_expr.ToString().ToLowerInvariant();
-			String sWord2 = a_word.Name.ToLowerInvariant();
+			String sExprText = a_expr.ToString().ToLowerInvariant();
+			String sWordName = a_word.Name.ToLowerInvariant();
 
 			//check if the expression is only an assignation to the current word
-			if (String.Compare(sWord1, "word{" + sWord2 + "}") == 0
-				|| String.Compare(sWord1, "wordstring{" + sWord2 + "}") == 0)
+			if (String.Compare(sExprText, "word{" + sWordName + "}") == 0
+				|| String.Compare(sExprText, "wordstring{" + sWordName + "}") == 0)
 			{
 				return true;
 			}
 
 			//That check does not suffice as we might be using indices
 			Int32 iWordIndex = m_ductPostOptFile.WordSequence.IndexOf(a_word) + 1;
-			if (String.Compare(sWord1, "word[" + iWordIndex.ToString() + "]") == 0)
+			if (String.Compare(sExprText, "word[" + iWordIndex.ToString() + "]") == 0)
 			{
 				return true;
 			}
 
 			if (String.Compare(a_word.Parameter.Id, "CO") == 0)
 			{
-				if (String.Compare(sWord1, "coolantcode") == 0)
+				if (String.Compare(sExprText, "coolantcode") == 0)
 				{
 					return true;
 				}
 			}
 			else if (String.Compare(a_word.Parameter.Id, "SE") == 0)
 			{
-				if (String.Compare(sWord1, "spindlecode") == 0)
+				if (String.Compare(sExprText, "spindlecode") == 0)
 				{
 					return true;
 				}
 			}
 			else if (String.Compare(a_word.Parameter.Id, "CU") == 0)
 			{
-				if (String.Compare(sWord1, "toolcomp") == 0)
+				if (String.Compare(sExprText, "toolcomp") == 0)
 				{
 					return true;
 				}
@@ -156,15 +156,15 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 					//if not found then we will be searching by the value assigned to the expression to get the state
 					domParameterValueGroup group = a_param.ParameterValue as domParameterValueGroup;
 
-					String a_sStateKey = group.States.GetKeyByValue(value.ToString());
-					if (String.IsNullOrEmpty(a_sStateKey))
-						a_sStateKey = ResolveGroupStatesConflict(a_word, a_param, value.ToString()); //It is a group but the raw value was not found in the state list
+					String sStateKey = group.States.GetKeyByValue(value.ToString());
+					if (String.IsNullOrEmpty(sStateKey))
+						sStateKey = ResolveGroupStatesConflict(a_word, a_param, value.ToString()); //It is a group but the raw value was not found in the state list
 
 					//Let us search for the key
-					if (!String.IsNullOrEmpty(a_sStateKey))
+					if (!String.IsNullOrEmpty(sStateKey))
 					{
 						//it exists, so we fetch it
-						value = a_sStateKey;
+						value = sStateKey;
 					}
 					else if (!group.States.ContainsKey(value.ToString()))
 					{
@@ -200,11 +200,11 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 		private String ResolveGroupStatesConflict(domWord a_word, domParameterBase a_param, String a_value)
 		{
 			//WARNING: This manager is far from being perfect!!
-			foreach (domCode variable in m_ductPostOptFile.Codes.Values)
+			foreach (domCode code in m_ductPostOptFile.Codes.Values)
 			{
-				if (variable.Word != null && variable.Word.Name == a_word.Name && variable.Value != null && variable.Value.ToString() == a_value.ToString())
+				if (code.Word != null && code.Word.Name == a_word.Name && code.Value != null && code.Value.ToString() == a_value.ToString())
 				{
-					return variable.State;
+					return code.State;
 				}
 			}
 			return String.Empty;
@@ -212,27 +212,27 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 
 		private eValueType GetWordValueType(domWord a_word)
 		{
-			eValueType var = eValueType.Invalid;
+			eValueType valueType = eValueType.Invalid;
 
 			foreach (domKey key in a_word.Keys)
 			{
-				if (var != eValueType.Invalid && var != key.ValueType)
-					ThrowWarning("word '{0}' has a contraversial type ({1} or {2})", a_word.Name, var, key.ValueType);
-				var = key.ValueType;
+				if (valueType != eValueType.Invalid && valueType != key.ValueType)
+					ThrowWarning("word '{0}' has a contraversial type ({1} or {2})", a_word.Name, valueType, key.ValueType);
+				valueType = key.ValueType;
 
-				if (var == eValueType.String)
+				if (valueType == eValueType.String)
 					return eValueType.String;
 			}
 
 			foreach (domCode code in a_word.Codes)
 			{
-				eValueType aux = (code.IsString) ? eValueType.String : var;
+				eValueType aux = (code.IsString) ? eValueType.String : valueType;
 
-				if (var != eValueType.Invalid && aux != var)
-					ThrowWarning("word '{0}' has a contraversial type ({1} or {2})", a_word.Name, var, aux);
-				var = aux;
+				if (valueType != eValueType.Invalid && aux != valueType)
+					ThrowWarning("word '{0}' has a contraversial type ({1} or {2})", a_word.Name, valueType, aux);
+				valueType = aux;
 
-				if (var == eValueType.String)
+				if (valueType == eValueType.String)
 					return eValueType.String;
 			}
 
@@ -240,17 +240,17 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 			{
 				eValueType aux = GetBlockItemValueType(item.Value);
 
-				if (var != eValueType.Invalid && aux != eValueType.Invalid && var != aux)
-					ThrowWarning("word '{0}' has a contraversial type ({1} or {2})", a_word.Name, var, aux);
+				if (valueType != eValueType.Invalid && aux != eValueType.Invalid && valueType != aux)
+					ThrowWarning("word '{0}' has a contraversial type ({1} or {2})", a_word.Name, valueType, aux);
 
-				var = aux;
-				if (var == eValueType.String)
+				valueType = aux;
+				if (valueType == eValueType.String)
 					return eValueType.String;
 
 			}
-			if (var == eValueType.Invalid) return eValueType.Integer;
+			if (valueType == eValueType.Invalid) return eValueType.Integer;
 
-			return var;
+			return valueType;
 		}
 
 		private eValueType GetBlockItemValueType(domDuctPostBlockItemValue a_item)
@@ -576,19 +576,19 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 
 			Boolean onlyStateAssociates = true;
 			//for each associated code to the same parameter as the word belongs to...
-			foreach (domCode variable in a_group.Codes)
+			foreach (domCode code in a_group.Codes)
 			{
 				//storing all states solver
-				if (!String.IsNullOrEmpty(variable.State) && (variable.Word != null) && (variable.State.ToString() != a_sIgnoredState))
+				if (!String.IsNullOrEmpty(code.State) && (code.Word != null) && (code.State.ToString() != a_sIgnoredState))
 				{
-					if (a_sParam == variable.Word.Name)
+					if (a_sParam == code.Word.Name)
 					{
 						onlyStateAssociates = false;
-						a_sb.AppendFormat(a_sTemplate, variable.State, variable.Value, a_sAuxStr);
+						a_sb.AppendFormat(a_sTemplate, code.State, code.Value, a_sAuxStr);
 					}
 					else
 					{
-						a_sb.AppendFormat("    case \"{0}\": return false; break;" + System.Environment.NewLine, variable.State);
+						a_sb.AppendFormat("    case \"{0}\": return false; break;" + System.Environment.NewLine, code.State);
 					}
 				}
 			}
