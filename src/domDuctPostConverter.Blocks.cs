@@ -148,7 +148,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
             m_optFile.Script.AppendUiText(String.Format(Properties.Resources.ScriptRepeaterFunction, functionName, m_sbExpression.ToString()));
 
             domCommandBase repeaterCommand = CreateCommandUser(commandName);
-            repeaterCommand.Advanced = functionName.ToString();
+            repeaterCommand.Advanced = functionName;
             repeaterCommand.State = eCommandState.Pseudo;
             m_currentBlockList.Add(domFactory<domBlockListFactory>.Instance.CreateBlockNestedCommand(repeaterCommand));
             m_dumpBlockList = m_currentBlockList;

@@ -111,14 +111,14 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         /// Взять имя параметра по коду.
         /// </summary>
         /// <returns>Имя параметра.</returns>
-        private string GetParamNameByCode(string a_key)
+        private string GetParamNameByCode(string a_code)
         {
-            if (m_ductPostOptFile.Codes.ContainsKey(a_key) == false)
+            if (m_ductPostOptFile.Codes.ContainsKey(a_code) == false)
             {
                 throw (new Exception("A code not found in DuctPost option file."));
             }
-            return (m_ductPostOptFile.Codes[a_key].Word == null) ? m_ductPostOptFile.Codes[a_key].CodeGroup.Parameter.Name: 
-                m_ductPostOptFile.Codes[a_key].Word.Parameter.Name;
+            return (m_ductPostOptFile.Codes[a_code].Word == null) ? m_ductPostOptFile.Codes[a_code].CodeGroup.Parameter.Name: 
+                m_ductPostOptFile.Codes[a_code].Word.Parameter.Name;
         }
 
         #endregion
