@@ -151,7 +151,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
             repeaterCommand.Advanced = functionName;
             repeaterCommand.State = eCommandState.Pseudo;
             m_currentBlockList.Add(domFactory<domBlockListFactory>.Instance.CreateBlockNestedCommand(repeaterCommand));
-            m_dumpBlockList = m_currentBlockList;
+            m_dumpBlockList.Push(m_currentBlockList);
             m_currentBlockList = repeaterCommand.Blocks;
 
             return true;
@@ -159,7 +159,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
 
         public void VisitBlockElementRepeatEnd(domDuctPostBlockElementRepeat a_item)
         {
-            m_currentBlockList = m_dumpBlockList;
+            m_currentBlockList = m_dumpBlockList.Pop();
         }
 
         public void VisitBlockItemText(domDuctPostBlockItemText a_item)

@@ -103,13 +103,13 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
             m_ductPostOptFile.AddCode ("macro end", 1032, null, null, null, null, null);
             m_ductPostOptFile.AddCode ("macro start", 1031, null, null, null, null, null);
             m_ductPostOptFile.AddCode ("metric data", 1013, m_ductPostOptFile.CodeGroups ["Output Linear Units"], "G6", 71, "MM", new domCodeAssociationData {Commands = new[] {"PS"}, ConflictSolver = ResolveCodeGroupConflict}, "tape start");
-            m_ductPostOptFile.AddCode ("opt stop", 1042, null, "T", 1, null, null);
+            m_ductPostOptFile.AddCode ("opt stop", 1042, null, "M1", 1, null, null);
             m_ductPostOptFile.AddCode ("rapid", 1001, m_ductPostOptFile.CodeGroups ["Motion Mode"], "G1", 0, "RAP", new domCodeAssociationData {Commands = m_commandsMoves, ConflictSolver = ResolveCodeGroupConflict}, "move rapid", "go home z move", "go home xy move", "tool change first");
             m_ductPostOptFile.Codes ["rapid"].Synonyms.Add ("rapi");
             m_ductPostOptFile.AddCode ("rigid tapping", 1074, m_ductPostOptFile.CodeGroups ["Drilling Cycle Type"], null, null, "RIGID_TAPPING", new domCodeAssociationData {Commands = m_commandsDrilling, ConflictSolver = ResolveCodeGroupConflict});
-            m_ductPostOptFile.AddCode ("spin coolant off", 1048, m_ductPostOptFile.CodeGroups ["Spindle Mode"], "M1", 0, "COOL_OFF", new domCodeAssociationData {Commands = m_commandsSpindle, ConflictSolver = ResolveCodeGroupConflict}, "cldat 1031", "tape end");
+            m_ductPostOptFile.AddCode ("spin coolant off", 1048, m_ductPostOptFile.CodeGroups ["Spindle Mode"], "M1", 5, "COOL_OFF", new domCodeAssociationData {Commands = m_commandsSpindle, ConflictSolver = ResolveCodeGroupConflict}, "cldat 1031", "tape end");
             m_ductPostOptFile.AddCode ("spin coolant on ccw", 1047, m_ductPostOptFile.CodeGroups ["Spindle Mode"], "M1", 4, "COOL_CCW", new domCodeAssociationData {Commands = m_commandsSpindle, ConflictSolver = ResolveCodeGroupConflict}, "cldat 1031");
-            m_ductPostOptFile.AddCode ("spin coolant on cw", 1046, m_ductPostOptFile.CodeGroups ["Spindle Mode"], "M1", 0, "COOL_CW", new domCodeAssociationData {Commands = m_commandsSpindle, ConflictSolver = ResolveCodeGroupConflict}, "cldat 1031");
+            m_ductPostOptFile.AddCode ("spin coolant on cw", 1046, m_ductPostOptFile.CodeGroups ["Spindle Mode"], "M1", 3, "COOL_CW", new domCodeAssociationData {Commands = m_commandsSpindle, ConflictSolver = ResolveCodeGroupConflict}, "cldat 1031");
             m_ductPostOptFile.AddCode ("spindle off", 1045, m_ductPostOptFile.CodeGroups ["Spindle Mode"], "M1", 5, "OFF", new domCodeAssociationData {Commands = m_commandsSpindle, ConflictSolver = ResolveCodeGroupConflictSpindle}, "cldat 1031", "tape end");
             m_ductPostOptFile.AddCode ("spindle on ccw", 1044, m_ductPostOptFile.CodeGroups ["Spindle Mode"], "M1", 4, "CCW", new domCodeAssociationData {Commands = m_commandsSpindle, ConflictSolver = ResolveCodeGroupConflictSpindle}, "cldat 1031");
             m_ductPostOptFile.AddCode ("spindle on cw", 1043, m_ductPostOptFile.CodeGroups ["Spindle Mode"], "M1", 3, "CW", new domCodeAssociationData {Commands = m_commandsSpindle, ConflictSolver = ResolveCodeGroupConflictSpindle}, "cldat 1031");

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Veltelio.Postprocessor.Dom.Fundamental;
 using Veltelio.Postprocessor.Dom.Kinematics;
 using Veltelio.Postprocessor.Dom.Optfile;
@@ -23,7 +24,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
         private domCommandBase m_currentCommand = null;
         protected bool m_bSortBlockLineByWordOrder = false;
         protected bool m_bBlockIsWholeWordOrder = false;
-        protected domBlockList m_dumpBlockList = null;
+        protected Stack<domBlockList> m_dumpBlockList = new Stack<domBlockList>();
         protected bool m_bUseSpecialM1Resolver = false;
         protected bool m_blockOrder;
     }

@@ -60,6 +60,9 @@ namespace DuctPostImporter.Tests
 
                 var repeat = new domDuctPostBlockElementRepeat(Bin(Var("inta"), eOperator.Plus, new domExpressionValue { Value = 1d }));
                 Line(repeat.Elements, new domDuctPostBlockItemText("M00"));
+                var inner = new domDuctPostBlockElementRepeat(Var("intb"));
+                Line(inner.Elements, new domDuctPostBlockItemCode(d.Codes["opt stop"]));
+                repeat.Elements.Add(inner);
                 d.Blocks["tape end"].Elements.Add(repeat);
                 domDuctPostBlockElementIf check = If(d.Blocks["tape end"].Elements, new domExpressionUnary { Operator = eOperator.Not, Subexpression = Var("swb") }, new domDuctPostBlockItemError("stop"));
                 Line(check.ElseElements, new domDuctPostBlockItemText("M30"));
@@ -78,7 +81,8 @@ namespace DuctPostImporter.Tests
 
             domBlockList programEnd = optfile.Commands["PE"].Blocks;
             domCommandBase repeated = ((domBlockNestedCommand)programEnd[1]).Command;
-            Assert.Equal("'M00'", Items(repeated));
+            Assert.Equal("'M00' | ", Items(repeated));
+            Assert.Equal("M1=  SetM1Value(\"1\",M1_UNDEF_MODE)", Items(((domBlockNestedCommand)repeated.Blocks[1]).Command));
             Assert.Contains("function " + repeated.Advanced + "()", optfile.Script.Text);
             Assert.Contains("m_loopCounter <= GetParam(\"%p(inta)%\")+1;", optfile.Script.Text);
             Assert.Equal("GetParam(\"%pr(" + optfile.Parameters.ByName["swb"].Id + ")%\") == \"OFF\"", ((domBlockConditionMarkerIf)programEnd[2]).Expression);

@@ -154,6 +154,8 @@ namespace DuctPostImporter.Tests
 
             Assert.Contains("case \"REAM\": return false; break;", optfile.Script.Text);
             Assert.DoesNotContain("case \"{0}\"", optfile.Script.Text);
+            Assert.Contains("case \"COOL_CW\": SetM1ValueFromUpdates(\"3\", M1_SPINDLE_MODE)", optfile.Script.Text);
+            Assert.Contains("case \"COOL_OFF\": SetM1ValueFromUpdates(\"5\", M1_SPINDLE_MODE)", optfile.Script.Text);
             Assert.Contains("m_arr_m1_last_value[M1_COOLANT_MODE] != m_arr_m1_defaults[M1_COOLANT_MODE]", optfile.Script.Text);
             var coolantOff = (domBlockItemParameter)optfile.Commands["CR"].Blocks[0].Last();
             Assert.Equal("OnM1CodeOutputted(\"Coolant Mode\",\"OFF\",\"9\")", coolantOff.ValueHolder.Value);
