@@ -53,7 +53,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
                     if (i < this.Count - 1 && this[i + 1].Type == eBlockItemType.Comment)
                     {
                         this.RemoveAt(i);
-                        i = Math.Max(0, i - 1);
+                        i--;
                     }
                     continue;
                 }
@@ -83,7 +83,7 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
                     {
                         this.RemoveAt(i);
                     }
-                    i = Math.Max(0, i - 1);
+                    i--;
                     continue;
                 }
             } // for (int i = 0; i < this.Count; i++)

@@ -27,6 +27,10 @@ namespace Veltelio.Postprocessor.Dom.DuctPostImporter
             }
             set
             {
+                if (m_codeGroup != null)
+                {
+                    m_codeGroup.Codes.Remove(this);
+                }
                 m_codeGroup = value;
                 if (m_codeGroup!=null)
                 {

@@ -161,9 +161,12 @@ namespace DuctPostImporter.Tests
                 x.Value.Expression = new domExpressionValue { Value = 5d };
                 Line(d.Blocks["move linear"].Elements, new domDuctPostBlockItemKey(d.Keys["y coordinate"]), x, new domDuctPostBlockItemText("A"),
                     new domDuctPostBlockItemEdit("rna", 1), new domDuctPostBlockItemKey(d.Keys["x coordinate"]), new domDuctPostBlockItemKey(d.Keys["blocknumber"]));
+                Line(d.Blocks["move rapid"].Elements, new domDuctPostBlockItemKey(d.Keys["blocknumber"]), new domDuctPostBlockItemKey(d.Keys["blocknumber"]),
+                    new domDuctPostBlockItemKey(d.Keys["blocknumber"]));
             });
 
             Assert.Equal("'A' rna=1 Block Number= X1=5 Y=", Items(optfile.Commands["LM"]));
+            Assert.Equal("Block Number=", Items(optfile.Commands["RM"]));
 
             // a line whose only item has no word: the item goes, and the line with it
             domOptfile noWord = ConversionTests.Converted(d => Line(d.Blocks["move rapid"].Elements, new domDuctPostBlockItemKey(d.Keys["azimuth axis"])));

@@ -33,6 +33,12 @@ namespace DuctPostImporter.Tests
             Assert.Same(rapid, codes.GetBySynonym("rapi"));
             Assert.False(codes.ContainsKeySynonyms("warp"));
             Assert.Equal("Unknown string: warp", Assert.Throws<Exception>(() => codes.GetBySynonym("warp")).Message);
+
+            // a code sits in one group at a time
+            var motion = new domCodeGroup("Motion Mode");
+            rapid.CodeGroup = motion;
+            rapid.CodeGroup = new domCodeGroup("Plane Mode");
+            Assert.Empty(motion.Codes);
         }
 
         [Fact]
